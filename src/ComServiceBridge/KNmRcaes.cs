@@ -1,0 +1,634 @@
+using System;
+using System.Runtime.InteropServices;
+using KactusDiscovery;
+using System.ServiceModel;
+
+namespace ComServiceBridge
+{
+    [ComVisible(true)]
+    [Guid("0325F3F5-22AB-452B-B001-E976694C8397")]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [ProgId("KNmRcaesBD.KNmRcaes")]
+    public class KNmRcaes : IKNmRcaes, Midas.IAppServer, IDisposable
+    {
+
+        IBridgeServiceContract com = null;
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        object g_data_in;
+        object g_data_out;
+        string g_Txterror;
+        string g_valueA;
+        string g_valueB;
+
+        public KNmRcaes()
+        {
+
+        }
+
+        #region AppServer
+
+        /// <summary>
+        /// Rebuilds the channel from the stored endpoint values and replays the last login payload.
+        /// It is used after a dropped or timed-out call, so Set_Appserver and ProgramLogin must
+        /// both have run once before any retry, or the stored values are null. A login result of 1
+        /// is treated as failure and raised as a COMException.
+        /// </summary>
+        private void InicializaServer()
+        {
+            this.Set_Appserver(g_valueA, g_valueB);
+            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            {
+                throw new COMException(g_Txterror);
+            }
+        }
+
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            object returnValue;
+
+            try
+            {
+                returnValue = com.AS_ApplyUpdates(ProviderName,  Delta,  MaxErrors, out  ErrorCount, ref  OwnerData);
+                // COM callers get DBNull instead of a null reference when the service returns
+                // nothing.
+                if (returnValue == null)
+                {
+                    returnValue = System.DBNull.Value;
+                }
+                return returnValue;
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                // A communication failure means the session channel is lost, so the bridge logs in
+                // again and repeats the call once. A second failure is not caught here and reaches
+                // the COM caller unwrapped.
+                InicializaServer();
+                returnValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref  OwnerData);
+                if (returnValue == null)
+                {
+                    returnValue = System.DBNull.Value;
+                }
+                return returnValue;
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                // A timeout is also retried after a new login. This differs from most other
+                // members, where a timeout is reported with the inactivity message instead.
+                InicializaServer();
+                returnValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref  OwnerData);
+                if (returnValue == null)
+                {
+                    returnValue = System.DBNull.Value;
+                }
+                return returnValue;
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + htE.Message);
+            }
+
+        }
+
+        /// <summary>
+        /// Normalises COM variants before the call. The service expects a non-null CommandText and
+        /// an object array for Params.
+        /// </summary>
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            if (CommandText == null)
+            {
+                CommandText = "";
+            }
+
+            // A DBNull Params becomes an empty string, which is then wrapped below as a
+            // one-element array.
+            if (Params is System.DBNull)
+            {
+                Params = "";
+            }
+
+            object[] myParams;
+            // A non-array value such as a single variant or "" is wrapped as { value }, so the
+            // contract's ref object[] always receives an array.
+            if ((Params is Object[]) && !(Params is System.DBNull))
+            {
+                myParams = (object[])Params;
+            }
+            else
+            {
+                myParams = new object[1];
+                myParams[0] = Params;
+            }
+
+            object returnValue;
+            try
+            {
+                returnValue = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
+
+                // The caller's Params is always reset to "" after the call. Any values the service
+                // writes back into myParams are not returned to COM.
+                Params = "";
+
+                return returnValue;
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                InicializaServer();
+                returnValue = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
+                Params = "";
+                return returnValue; 
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                InicializaServer();
+                returnValue = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
+                Params = "";
+                return returnValue;
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + htE.Message);
+            }
+        }
+
+
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] MyData;
+            // Anything other than DBNull is cast straight to object[], so a scalar here raises
+            // InvalidCastException, which is reported as a COMException. DBNull becomes { "" }.
+            if (!(Data is System.DBNull))
+            {
+                MyData = (object[])Data;
+            }
+            else
+            {
+                MyData = new object[1];
+                MyData[0] = "";
+            }
+
+
+            try
+            {
+                return com.AS_DataRequest(ProviderName, MyData);
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                InicializaServer();
+                return com.AS_DataRequest(ProviderName, MyData);
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                // A timeout is not retried here. The caller gets the inactivity message and must
+                // log in again.
+                throw new COMException(timeProblem.GetType().FullName + Message);
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + htE.Message);
+            }
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return com.AS_GetProviderNames();
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                InicializaServer();
+                return com.AS_GetProviderNames();
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                throw new COMException(timeProblem.GetType().FullName + Message);
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + htE.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                InicializaServer();
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                throw new COMException(timeProblem.GetType().FullName + Message);
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + htE.Message);
+            }
+        }
+
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                InicializaServer();
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                throw new COMException(timeProblem.GetType().FullName + Message);
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + htE.Message);
+            }
+        }
+
+
+        /// <summary>
+        /// Unlike the other provider calls, AS_Execute never logs in again. Every transport failure
+        /// is surfaced to the caller.
+        /// </summary>
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                throw new COMException(timeProblem.GetType().FullName + Message);
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + htE.Message);
+            }
+        }
+
+        #endregion
+        /// <summary>
+        /// Stores the endpoint values so InicializaServer can rebuild the channel later, and
+        /// replaces the current channel without closing it.
+        /// </summary>
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            g_valueA = valueA;
+            g_valueB = valueB;
+            com = new ServiceWrapper<IBridgeServiceContract>(valueA, valueB).Channel;
+        }
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                // The login payload is kept before the call so later reconnects can replay it,
+                // even if this attempt fails.
+                g_data_in = p_data_in;
+
+                // p_data_in must be an object array. Any other type surfaces as a COMException
+                // through the general catch.
+                Object[] ent = (Object[])p_data_in;
+                Object[] sal;
+
+                int LintError = com.ProgramLogin(ent, out sal, out p_txtError);
+
+                p_data_out = sal;
+
+                return LintError;
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                // Transport failures here return 0 with the message in p_txtError instead of
+                // throwing. InicializaServer treats only 1 as failure, so a reconnect whose login
+                // hits a transport error goes on to the retried call.
+                p_data_out = 0;
+                p_txtError = CCe.Message;
+                return 0;
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                p_data_out = 0;
+                p_txtError = timeProblem.Message;
+                return 0;
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.Message);
+            }
+        }
+
+
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+
+            Object[] myDataIN;
+
+            // DBNull input is sent as { "" } so the contract always gets an array.
+            if (pDataIN is System.DBNull)
+            {
+                myDataIN = new object[1];
+                myDataIN[0] = "";
+            }
+            else
+            {
+                myDataIN = (Object[])pDataIN;
+            }
+
+            try
+            {
+
+                object[] Sal;
+                int LintRet = com.Generic(myDataIN, out Sal);
+
+                pDataOUT = Sal;
+
+                return LintRet;
+
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                // Generic does not reconnect. Both transport errors and timeouts are reported with
+                // the inactivity message.
+                throw new COMException(CCe.GetType().FullName + Message);
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                throw new COMException(timeProblem.GetType().FullName + Message);
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + htE.Message);
+            }
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+
+                DateTime myFechaRetorno = com.BuscarFechaServidor();
+
+                return myFechaRetorno;
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                throw new COMException(CCe.GetType().FullName + "  " + Message);
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+
+                com.ActualizarSalidas(pStCodProg);
+
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                throw new COMException(CCe.GetType().FullName + "  " + Message);
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+            }
+        }
+
+        /// <summary>
+        /// pArrPrograma must be an object array. The result array is handed back to COM as a
+        /// variant.
+        /// </summary>
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                Object[] myarrPrograma = (Object[])pArrPrograma;
+
+                object[] myArrDataOut;
+                com.BuscarPathProgramaArreglo(myarrPrograma, pStParams, pStTipUsua, pStCodUsua, out myArrDataOut);
+
+                pDataOUT = myArrDataOut;
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                throw new COMException(CCe.GetType().FullName + "  " + Message);
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+            }
+
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                Object[] myDataIN = (Object[])pDataIN;
+
+                int myRetValue = com.GenerarRMT(myDataIN);
+
+                return myRetValue;
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                throw new COMException(CCe.GetType().FullName + "  " + Message);
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+            }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                Object[] myDataIN = (Object[])pDataIN;
+
+                com.AsignaEmpresa(myDataIN);
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                throw new COMException(CCe.GetType().FullName + "  " + Message);
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+            }
+        }
+
+        /// <summary>
+        /// EjecutarSQL reconnects on both dropped connections and timeouts, then runs the statement
+        /// once more. If the first attempt reached the server before failing, the SQL may run
+        /// twice.
+        /// </summary>
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            try
+            {
+
+                Object[] myDataIN = (Object[])pDataIN;
+                object[] myDataOUT;
+
+                int myRetValue = com.EjecutarSQL(myDataIN, out myDataOUT, out pStError);
+
+
+                pDataOUT = myDataOUT;
+
+                return myRetValue;
+
+            }
+            catch (FaultException CCe)
+            {
+                throw new COMException(CCe.Message);
+            }
+            catch (CommunicationException CCe)
+            {
+                InicializaServer();
+
+                // The cast is repeated because the try block's locals are out of scope in the
+                // catch.
+                Object[] myDataIN = (Object[])pDataIN;
+                object[] myDataOUT;
+
+                int myRetValue = com.EjecutarSQL(myDataIN, out myDataOUT, out pStError);
+
+
+                pDataOUT = myDataOUT;
+
+                return myRetValue;
+                 
+            }
+            catch (System.TimeoutException timeProblem)
+            {
+                InicializaServer();
+
+                Object[] myDataIN = (Object[])pDataIN;
+                object[] myDataOUT;
+
+                int myRetValue = com.EjecutarSQL(myDataIN, out myDataOUT, out pStError);
+
+
+                pDataOUT = myDataOUT;
+
+                return myRetValue;
+            }
+            catch (Exception htE)
+            {
+                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+            }
+        }
+
+        /// <summary>
+        /// A faulted channel must be aborted, because Close on a faulted WCF channel throws.
+        /// </summary>
+        public void Dispose()
+        {
+            if (com != null)
+            {
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                {
+                    ((IClientChannel)com).Abort();
+                }
+                else
+                {
+                    ((IClientChannel)com).Close();
+                }
+            }
+        }
+
+    }
+}
