@@ -162,22 +162,21 @@ namespace ComServiceBridge
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] MyData;
-            // Anything other than DBNull is cast straight to object[], so a scalar here raises
-            // InvalidCastException, which is reported as a COMException. DBNull becomes { "" }.
-            if (!(Data is System.DBNull))
-            {
-                MyData = (object[])Data;
-            }
-            else
-            {
-                MyData = new object[1];
-                MyData[0] = "";
-            }
-
-
+            object[] MyData = null;
             try
             {
+                // Anything other than DBNull is cast straight to object[], so a scalar here raises
+                // InvalidCastException, which is reported as a COMException. DBNull becomes { "" }.
+                if (!(Data is System.DBNull))
+                {
+                    MyData = (object[])Data;
+                }
+                else
+                {
+                    MyData = new object[1];
+                    MyData[0] = "";
+                }
+
                 return com.AS_DataRequest(ProviderName, MyData);
             }
             catch (FaultException CCe)
