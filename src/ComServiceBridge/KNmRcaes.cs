@@ -64,27 +64,16 @@ namespace ComServiceBridge
             catch (CommunicationException CCe)
             {
                 // A communication failure means the session channel is lost, so the bridge logs in
-                // again and repeats the call once. A second failure is not caught here and reaches
-                // the COM caller unwrapped.
+                // again. The delta is not sent again: the server may have applied it before the
+                // connection dropped, so the caller gets the error instead.
                 InicializaServer();
-                returnValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref  OwnerData);
-                if (returnValue == null)
-                {
-                    returnValue = System.DBNull.Value;
-                }
-                return returnValue;
+                throw new COMException(CCe.Message);
             }
             catch (System.TimeoutException timeProblem)
             {
-                // A timeout is also retried after a new login. This differs from most other
-                // members, where a timeout is reported with the inactivity message instead.
+                // A timeout also logs in again and is reported, for the same reason.
                 InicializaServer();
-                returnValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref  OwnerData);
-                if (returnValue == null)
-                {
-                    returnValue = System.DBNull.Value;
-                }
-                return returnValue;
+                throw new COMException(timeProblem.GetType().FullName + Message);
             }
             catch (Exception htE)
             {
@@ -550,9 +539,9 @@ namespace ComServiceBridge
         }
 
         /// <summary>
-        /// EjecutarSQL reconnects on both dropped connections and timeouts, then runs the statement
-        /// once more. If the first attempt reached the server before failing, the SQL may run
-        /// twice.
+        /// EjecutarSQL logs in again on both dropped connections and timeouts, but does not run the
+        /// statement once more: the first attempt may have reached the server, so the failure is
+        /// reported.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -577,33 +566,12 @@ namespace ComServiceBridge
             catch (CommunicationException CCe)
             {
                 InicializaServer();
-
-                // The cast is repeated because the try block's locals are out of scope in the
-                // catch.
-                Object[] myDataIN = (Object[])pDataIN;
-                object[] myDataOUT;
-
-                int myRetValue = com.EjecutarSQL(myDataIN, out myDataOUT, out pStError);
-
-
-                pDataOUT = myDataOUT;
-
-                return myRetValue;
-                 
+                throw new COMException(CCe.GetType().FullName + "  " + Message);
             }
             catch (System.TimeoutException timeProblem)
             {
                 InicializaServer();
-
-                Object[] myDataIN = (Object[])pDataIN;
-                object[] myDataOUT;
-
-                int myRetValue = com.EjecutarSQL(myDataIN, out myDataOUT, out pStError);
-
-
-                pDataOUT = myDataOUT;
-
-                return myRetValue;
+                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
             }
             catch (Exception htE)
             {

@@ -221,6 +221,7 @@ namespace ComServiceBridge.Tests
             try
             {
                 Assert.Equal(packet, records.AS_GetRecords("Lost", -1, out count, 0, "", ref parameters, ref owner));
+                Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "SELECT 1" }, out output, out error));
                 Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out output, out error));
                 COMException lost = Assert.Throws<COMException>(() => generic.Generic(new object[0], out output));
                 Assert.Contains("El tiempo de inactividad ha sido superado", lost.Message);
@@ -232,6 +233,57 @@ namespace ComServiceBridge.Tests
                     bridge.Dispose();
                 host.Close();
             }
+        }
+
+        [Fact]
+        public void AWriteWhoseReplyIsLostIsNotSentAgain()
+        {
+            int port = ServerFixture.FreePort();
+            ServiceHost host = new ServiceHost(typeof(DroppingService));
+            host.AddServiceEndpoint(typeof(IBridgeServiceContract), new NetTcpBinding(SecurityMode.None),
+                "net.tcp://localhost:" + port + "/" + typeof(IBridgeServiceContract).Name);
+            host.Open();
+            KNmRcaes updates = LoggedIn(port), sql = LoggedIn(port);
+            object owner = null, output;
+            int errors;
+            string error;
+            try
+            {
+                Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("Orders", new byte[] { 1 }, 0, out errors, ref owner));
+                Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "INSERT" }, out output, out error));
+                Assert.Equal(1, DroppingService.Applied);
+                Assert.Equal(1, DroppingService.Executed);
+            }
+            finally
+            {
+                updates.Dispose();
+                sql.Dispose();
+                host.Close();
+            }
+        }
+    }
+
+    // The stand-in, but the connection drops after AS_ApplyUpdates or EjecutarSQL has run on the
+    // server, before its reply is sent.
+    public class DroppingService : BridgeService, IBridgeServiceContract
+    {
+        public static int Applied, Executed;
+
+        object IBridgeServiceContract.AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            Applied++;
+            ErrorCount = 0;
+            OperationContext.Current.Channel.Abort();
+            return null;
+        }
+
+        int IBridgeServiceContract.EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            Executed++;
+            pDataOUT = pDataIN;
+            pStError = "";
+            OperationContext.Current.Channel.Abort();
+            return 0;
         }
     }
 }
