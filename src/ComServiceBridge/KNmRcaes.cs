@@ -297,12 +297,16 @@ namespace ComServiceBridge
         #endregion
         /// <summary>
         /// Stores the endpoint values so InicializaServer can rebuild the channel later, and
-        /// replaces the current channel without closing it.
+        /// aborts the current channel before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IBridgeServiceContract>(valueA, valueB).Channel;
         }
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
@@ -330,18 +334,18 @@ namespace ComServiceBridge
             }
             catch (CommunicationException CCe)
             {
-                // Transport failures here return 0 with the message in p_txtError instead of
-                // throwing. InicializaServer treats only 1 as failure, so a reconnect whose login
-                // hits a transport error goes on to the retried call.
+                // Transport failures here return 1 with the message in p_txtError instead of
+                // throwing, as a refused login does, so a reconnect whose login hits a transport
+                // error raises it in InicializaServer and does not go on to the retried call.
                 p_data_out = 0;
                 p_txtError = CCe.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException timeProblem)
             {
                 p_data_out = 0;
                 p_txtError = timeProblem.Message;
-                return 0;
+                return 1;
             }
             catch (Exception htE)
             {
