@@ -57,17 +57,17 @@ namespace ComServiceBridge
                 }
                 return returnValue;
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException communicationError)
             {
                 // A communication failure means the session channel is lost, so the bridge logs in
                 // again. The delta is not sent again: the server may have applied it before the
                 // connection dropped, so the caller gets the error instead.
                 InicializaServer();
-                throw new COMException(CCe.Message);
+                throw new COMException(communicationError.Message);
             }
             catch (System.TimeoutException timeProblem)
             {
@@ -75,9 +75,9 @@ namespace ComServiceBridge
                 InicializaServer();
                 throw new COMException(timeProblem.GetType().FullName + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + htE.Message);
+                throw new COMException(error.GetType().FullName + error.Message);
             }
 
         }
@@ -124,27 +124,27 @@ namespace ComServiceBridge
 
                 return returnValue;
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 returnValue = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
                 Params = "";
                 return returnValue; 
             }
-            catch (System.TimeoutException timeProblem)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 returnValue = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
                 Params = "";
                 return returnValue;
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + htE.Message);
+                throw new COMException(error.GetType().FullName + error.Message);
             }
         }
 
@@ -168,11 +168,11 @@ namespace ComServiceBridge
 
                 return com.AS_DataRequest(ProviderName, MyData);
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, MyData);
@@ -183,9 +183,9 @@ namespace ComServiceBridge
                 // log in again.
                 throw new COMException(timeProblem.GetType().FullName + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + htE.Message);
+                throw new COMException(error.GetType().FullName + error.Message);
             }
         }
 
@@ -195,11 +195,11 @@ namespace ComServiceBridge
             {
                 return com.AS_GetProviderNames();
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -208,9 +208,9 @@ namespace ComServiceBridge
             {
                 throw new COMException(timeProblem.GetType().FullName + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + htE.Message);
+                throw new COMException(error.GetType().FullName + error.Message);
             }
         }
 
@@ -220,11 +220,11 @@ namespace ComServiceBridge
             {
                 return com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -233,9 +233,9 @@ namespace ComServiceBridge
             {
                 throw new COMException(timeProblem.GetType().FullName + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + htE.Message);
+                throw new COMException(error.GetType().FullName + error.Message);
             }
         }
 
@@ -246,11 +246,11 @@ namespace ComServiceBridge
             {
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -259,9 +259,9 @@ namespace ComServiceBridge
             {
                 throw new COMException(timeProblem.GetType().FullName + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + htE.Message);
+                throw new COMException(error.GetType().FullName + error.Message);
             }
         }
 
@@ -276,21 +276,21 @@ namespace ComServiceBridge
             {
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException communicationError)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(communicationError.Message);
             }
             catch (System.TimeoutException timeProblem)
             {
                 throw new COMException(timeProblem.GetType().FullName + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + htE.Message);
+                throw new COMException(error.GetType().FullName + error.Message);
             }
         }
 
@@ -328,17 +328,17 @@ namespace ComServiceBridge
 
                 return LintError;
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException communicationError)
             {
                 // Transport failures here return 1 with the message in p_txtError instead of
                 // throwing, as a refused login does, so a reconnect whose login hits a transport
                 // error raises it in InicializaServer and does not go on to the retried call.
                 p_data_out = 0;
-                p_txtError = CCe.Message;
+                p_txtError = communicationError.Message;
                 return 1;
             }
             catch (System.TimeoutException timeProblem)
@@ -347,9 +347,9 @@ namespace ComServiceBridge
                 p_txtError = timeProblem.Message;
                 return 1;
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.Message);
+                throw new COMException(error.Message);
             }
         }
 
@@ -381,23 +381,23 @@ namespace ComServiceBridge
                 return LintRet;
 
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException communicationError)
             {
                 // Generic does not reconnect. Both transport errors and timeouts are reported with
                 // the inactivity message.
-                throw new COMException(CCe.GetType().FullName + Message);
+                throw new COMException(communicationError.GetType().FullName + Message);
             }
             catch (System.TimeoutException timeProblem)
             {
                 throw new COMException(timeProblem.GetType().FullName + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + htE.Message);
+                throw new COMException(error.GetType().FullName + error.Message);
             }
         }
 
@@ -410,21 +410,21 @@ namespace ComServiceBridge
 
                 return myFechaRetorno;
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException communicationError)
             {
-                throw new COMException(CCe.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + Message);
             }
             catch (System.TimeoutException timeProblem)
             {
                 throw new COMException(timeProblem.GetType().FullName + "  " + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+                throw new COMException(error.GetType().FullName + "  " + error.Message);
             }
         }
 
@@ -436,21 +436,21 @@ namespace ComServiceBridge
                 com.ActualizarSalidas(pStCodProg);
 
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException communicationError)
             {
-                throw new COMException(CCe.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + Message);
             }
             catch (System.TimeoutException timeProblem)
             {
                 throw new COMException(timeProblem.GetType().FullName + "  " + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+                throw new COMException(error.GetType().FullName + "  " + error.Message);
             }
         }
 
@@ -469,21 +469,21 @@ namespace ComServiceBridge
 
                 pDataOUT = myArrDataOut;
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException communicationError)
             {
-                throw new COMException(CCe.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + Message);
             }
             catch (System.TimeoutException timeProblem)
             {
                 throw new COMException(timeProblem.GetType().FullName + "  " + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+                throw new COMException(error.GetType().FullName + "  " + error.Message);
             }
 
         }
@@ -498,21 +498,21 @@ namespace ComServiceBridge
 
                 return myRetValue;
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException communicationError)
             {
-                throw new COMException(CCe.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + Message);
             }
             catch (System.TimeoutException timeProblem)
             {
                 throw new COMException(timeProblem.GetType().FullName + "  " + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+                throw new COMException(error.GetType().FullName + "  " + error.Message);
             }
         }
 
@@ -524,21 +524,21 @@ namespace ComServiceBridge
 
                 com.AsignaEmpresa(myDataIN);
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException communicationError)
             {
-                throw new COMException(CCe.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + Message);
             }
             catch (System.TimeoutException timeProblem)
             {
                 throw new COMException(timeProblem.GetType().FullName + "  " + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+                throw new COMException(error.GetType().FullName + "  " + error.Message);
             }
         }
 
@@ -563,23 +563,23 @@ namespace ComServiceBridge
                 return myRetValue;
 
             }
-            catch (FaultException CCe)
+            catch (FaultException fault)
             {
-                throw new COMException(CCe.Message);
+                throw new COMException(fault.Message);
             }
-            catch (CommunicationException CCe)
+            catch (CommunicationException communicationError)
             {
                 InicializaServer();
-                throw new COMException(CCe.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + Message);
             }
             catch (System.TimeoutException timeProblem)
             {
                 InicializaServer();
                 throw new COMException(timeProblem.GetType().FullName + "  " + Message);
             }
-            catch (Exception htE)
+            catch (Exception error)
             {
-                throw new COMException(htE.GetType().FullName + "  " + htE.Message);
+                throw new COMException(error.GetType().FullName + "  " + error.Message);
             }
         }
 
