@@ -13,7 +13,7 @@ namespace ComServiceBridge
     {
 
         IBridgeServiceContract com = null;
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         object g_data_in;
         object g_data_out;
         string g_Txterror;
@@ -73,7 +73,7 @@ namespace ComServiceBridge
             {
                 // A timeout also logs in again and is reported, for the same reason.
                 InicializaServer();
-                throw new COMException(timeProblem.GetType().FullName + Message);
+                throw new COMException(timeProblem.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -181,7 +181,7 @@ namespace ComServiceBridge
             {
                 // A timeout is not retried here. The caller gets the inactivity message and must
                 // log in again.
-                throw new COMException(timeProblem.GetType().FullName + Message);
+                throw new COMException(timeProblem.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -206,7 +206,7 @@ namespace ComServiceBridge
             }
             catch (System.TimeoutException timeProblem)
             {
-                throw new COMException(timeProblem.GetType().FullName + Message);
+                throw new COMException(timeProblem.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -231,7 +231,7 @@ namespace ComServiceBridge
             }
             catch (System.TimeoutException timeProblem)
             {
-                throw new COMException(timeProblem.GetType().FullName + Message);
+                throw new COMException(timeProblem.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -257,7 +257,7 @@ namespace ComServiceBridge
             }
             catch (System.TimeoutException timeProblem)
             {
-                throw new COMException(timeProblem.GetType().FullName + Message);
+                throw new COMException(timeProblem.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -286,7 +286,7 @@ namespace ComServiceBridge
             }
             catch (System.TimeoutException timeProblem)
             {
-                throw new COMException(timeProblem.GetType().FullName + Message);
+                throw new COMException(timeProblem.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -389,11 +389,11 @@ namespace ComServiceBridge
             {
                 // Generic does not reconnect. Both transport errors and timeouts are reported with
                 // the inactivity message.
-                throw new COMException(communicationError.GetType().FullName + Message);
+                throw new COMException(communicationError.GetType().FullName + InactivityMessage);
             }
             catch (System.TimeoutException timeProblem)
             {
-                throw new COMException(timeProblem.GetType().FullName + Message);
+                throw new COMException(timeProblem.GetType().FullName + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -416,11 +416,11 @@ namespace ComServiceBridge
             }
             catch (CommunicationException communicationError)
             {
-                throw new COMException(communicationError.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException timeProblem)
             {
-                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new COMException(timeProblem.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -442,11 +442,11 @@ namespace ComServiceBridge
             }
             catch (CommunicationException communicationError)
             {
-                throw new COMException(communicationError.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException timeProblem)
             {
-                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new COMException(timeProblem.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -475,11 +475,11 @@ namespace ComServiceBridge
             }
             catch (CommunicationException communicationError)
             {
-                throw new COMException(communicationError.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException timeProblem)
             {
-                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new COMException(timeProblem.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -504,11 +504,11 @@ namespace ComServiceBridge
             }
             catch (CommunicationException communicationError)
             {
-                throw new COMException(communicationError.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException timeProblem)
             {
-                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new COMException(timeProblem.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -530,11 +530,11 @@ namespace ComServiceBridge
             }
             catch (CommunicationException communicationError)
             {
-                throw new COMException(communicationError.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException timeProblem)
             {
-                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new COMException(timeProblem.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
@@ -570,12 +570,12 @@ namespace ComServiceBridge
             catch (CommunicationException communicationError)
             {
                 InicializaServer();
-                throw new COMException(communicationError.GetType().FullName + "  " + Message);
+                throw new COMException(communicationError.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException timeProblem)
             {
                 InicializaServer();
-                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new COMException(timeProblem.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception error)
             {
