@@ -13,7 +13,8 @@ namespace ComServiceBridge
     {
 
         /// <summary>
-        /// Must be called first. It builds the channel that every other member uses.
+        /// Must be called first. It builds the channel that every other member uses, to the
+        /// application server at host valueA, port valueB.
         /// </summary>
         void Set_Appserver(string valueA, string valueB);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

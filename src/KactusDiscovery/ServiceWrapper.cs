@@ -3,16 +3,16 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a WCF client channel of contract T to the application server at host valueA, port
-    /// valueB: net.tcp://valueA:valueB/T, over a plain NetTcpBinding, which carries the session
+    /// Opens a WCF client channel of contract T to the application server at the given host and
+    /// port: net.tcp://host:port/T, over a plain NetTcpBinding, which carries the session
     /// that the contract requires.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name);
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
 
