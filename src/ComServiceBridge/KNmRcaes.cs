@@ -103,7 +103,7 @@ namespace ComServiceBridge
             object[] myParams;
             // A non-array value such as a single variant or "" is wrapped as { value }, so the
             // contract's ref object[] always receives an array.
-            if ((Params is Object[]) && !(Params is System.DBNull))
+            if (Params is Object[])
             {
                 myParams = (object[])Params;
             }
@@ -406,9 +406,7 @@ namespace ComServiceBridge
             try
             {
 
-                DateTime myFechaRetorno = com.BuscarFechaServidor();
-
-                return myFechaRetorno;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException fault)
             {
@@ -494,9 +492,7 @@ namespace ComServiceBridge
             {
                 Object[] myDataIN = (Object[])pDataIN;
 
-                int myRetValue = com.GenerarRMT(myDataIN);
-
-                return myRetValue;
+                return com.GenerarRMT(myDataIN);
             }
             catch (FaultException fault)
             {
